@@ -10,7 +10,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Autodesk.Extensions.OpenTracing;
-using Autodesk.Http.Finally;
 using Microsoft.Extensions.Logging;
 using Autodesk.Storage.Client.Progress;
 
@@ -99,128 +98,20 @@ namespace Autodesk.Storage.Client
 
 			Stopwatch stopwatch = Stopwatch.StartNew();
 
-			IStorageAsyncEnumerator<Stream> parts = _enumeratorFactory.Create(request.ContentStream);
+			tracingScope.TagWith(TracingConstants.TagKeyBucket, components.BucketKey);
+			tracingScope.TagWith(TracingConstants.TagKeyObject, components.ObjectKey);
 
-			// An empty stream yields no first part and is rejected before any request is sent.
-			if (!await parts.MoveNextAsync().ConfigureAwait(false)) throw new ArgumentException("File must not be empty.", nameof(request.ContentStream));
+			// The stream is read part by part as the uploader asks for them. An empty stream yields no
+			// first part and is rejected before any request is sent.
+			using IStorageAsyncEnumerator<Stream> parts = _enumeratorFactory.Create(request.ContentStream, progress, _partSize, request.TotalBytes);
 
-			// Attempt to initialize a ReusableStream with total 
-			// size + checksumming state, enables single non-multi-part upload
-			using MemoryStream memoryStream = new MemoryStream(_partSize)
-				.AddStatisticsGetter(out Func<Statistics> getStatistics);
-			await parts.Current.CopyToAsync(memoryStream).ConfigureAwait(false);
+			_logger.LogDebug("Beginning upload in parts.");
+			CompleteUploadResponse uploaded = request.Parallel
+				? await _uploader.UploadSeekablePartsInParallelAsync(creationData, request.UploadKey, parts, ct).ConfigureAwait(false)
+				: await _uploader.UploadSeekablePartsInSeriesAsync(creationData, request.UploadKey, parts, ct).ConfigureAwait(false);
 
-			memoryStream.Seek(0, SeekOrigin.Begin);
-
-			// Looking one part ahead decides the mode: if no second part exists, the first part is
-			// the whole object.
-			if (!await parts.MoveNextAsync())
-			{
-				_logger.LogDebug("Beginning single upload.");
-				// We got all the data in one block
-				return await _uploader.UploadSingle(new UploadSingleRequest
-				{
-					Bucket = components.Bucket,
-					CommonCreationData = creationData,
-					ContentStream = memoryStream,
-					Disposition = request.Disposition,
-					Length = memoryStream.Length,
-					ObjectOptions = request.ObjectOptions,
-					TotalBytes = request.TotalBytes,
-				}, progress, tracingScope, ct, true)
-				.ConfigureAwait(false);
-			}
-
-
-			// Seems we're going to do a multipart upload.  Lean on the integrated presign + complete call of resumable uploads
-			_logger.LogDebug("Performing initial resumable upload.");
-
-			// The first part opens a new session with a fresh id. Its real session id is then read
-			// back from the object details, because later parts and completion use that id.
-			CompleteUploadResponse uploaded =
-				await _uploader.UploadResumable(
-						new UploadResumableRequest
-						{
-							ContentStream = memoryStream,
-							Bucket = components.Bucket,
-							CommonCreationData = creationData,
-							Disposition = request.Disposition,
-							Length = memoryStream.Length,
-							ObjectOptions = request.ObjectOptions,
-							SessionId = Guid.NewGuid(),
-							TotalBytes = request.TotalBytes,
-						},
-						new UploadProgressOutput { Progress = progress, TotalBytes = request.TotalBytes },
-						tracingScope,
-						ct,
-						true)
-					.ConfigureAwait(false);
-
-			string key = uploaded.ObjectKey;
-
-			_logger.LogDebug("Getting metadata.");
-			WebResponse<GetDetailsResponse> details = await _uploader.GetDetails(bucket: components.Bucket, key: key, cancellationToken: ct).ConfigureAwait(false);
-
-			// Without the multipart session id, later parts cannot be attached.
-			string sessionId = GetSessionId(details)
-				?? throw new InvalidOperationException("Could not retrieve multi-part session identifier.");
-
-			do
-			{
-				_logger.LogDebug($"Found an additional part during upload.");
-				// We're here because we also found a next block
-				if (ct.IsCancellationRequested)
-				{
-					_logger.LogDebug("Client Cancellation requested.  Clearing Resumable Upload");
-					await _uploader.ClearResumableSession(bucket: uploaded.BucketKey, key: uploaded.ObjectKey, sessionId: sessionId).ConfigureAwait(false);
-
-					ct.ThrowIfCancellationRequested();
-				}
-
-				// The buffer is reused for every part. Truncating first keeps a shorter final part
-				// from carrying leftover bytes from the previous one.
-				memoryStream.SetLength(0);
-				await parts.Current.CopyToAsync(memoryStream).ConfigureAwait(false);
-				memoryStream.Seek(0, SeekOrigin.Begin);
-
-				// Upload the chunked part of multi-part upload
-				await _uploader.UploadResumable(
-						new UploadResumableRequest
-						{
-							ContentStream = memoryStream,
-							Bucket = components.Bucket,
-							CommonCreationData = creationData,
-							Disposition = request.Disposition,
-							Length = memoryStream.Length,
-							ObjectOptions = request.ObjectOptions,
-							SessionId = Guid.Parse(sessionId),
-							TotalBytes = request.TotalBytes,
-						},
-						new UploadProgressOutput { Progress = progress, TotalBytes = request.TotalBytes },
-						tracingScope,
-						ct)
-					.ConfigureAwait(false);
-
-				memoryStream.Seek(0, SeekOrigin.Begin);
-			} while (await parts.MoveNextAsync());
-
-			// Shouldn't normally flush since reported statistics isn't the actual amount sent to the backend but the amount of bytes sent to the chunker.
-
-			return await _uploader.CompleteResumable(
-					bucket: uploaded.BucketKey,
-					key: uploaded.ObjectKey,
-					sessionId: Guid.Parse(sessionId),
-					statistics: getStatistics())
-				.ConfigureAwait(false);
-		}
-
-		private static string? GetSessionId(WebResponse<GetDetailsResponse> details)
-		{
-			Check.IsNotNull(details, nameof(details));
-
-			// Returns null when the response holds no details, which the caller turns into an
-			// InvalidOperationException.
-			return details.TryGetGetDetailsResponse()?.ProcessingMultipart.SessionId;
+			_logger.LogDebug("Uploaded {StorageObjectSize} bytes in {ElapsedMilliseconds} ms", uploaded?.Size, stopwatch.ElapsedMilliseconds);
+			return uploaded;
 		}
 	}
 }

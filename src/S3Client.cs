@@ -90,7 +90,7 @@ namespace Autodesk.Storage.Client
 
             // A null range leaves the Range value null, which asks for the whole object; a set
             // range asks for just those bytes.
-            var response = await _client.BuildRequest(_logger, LogId.S3Download, "Downloading From S3")
+            var response = await _client.BuildRequest(new CallerLocation(), _logger, LogId.S3Download, "Downloading From S3")
                 .GET
                 .SendingNoBody
                 .WithHeader("Range", range?.ToString())
@@ -134,7 +134,7 @@ namespace Autodesk.Storage.Client
                 PartsProvider = partsProvider
             };
 
-            return await _client.BuildRequest(_logger, LogId.S3Upload, "Uploading To S3")
+            return await _client.BuildRequest(new CallerLocation(), _logger, LogId.S3Upload, "Uploading To S3")
                 .PUT
                 .SendingBody(() =>
                 {

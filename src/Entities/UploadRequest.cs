@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Http.Headers;
 using Autodesk.Http;
+using Autodesk.Http.DevPortal;
 using Autodesk.Http.Fluent;
 
 namespace Autodesk.Storage.Client.Entities

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Autodesk.Storage.Client.Internals
+{
+    public interface IDownloadStreamHasherFactory
+    {
+        IDownloadStreamHasher Create(Stream destinationToWrap);
+    }
+}

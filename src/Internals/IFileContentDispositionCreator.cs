@@ -1,0 +1,9 @@
+using System.Net.Http.Headers;
+
+namespace Autodesk.Storage.Client.Internals
+{
+    public interface IFileContentDispositionCreator
+    {
+        ContentDispositionHeaderValue GetFileContentDisposition(string path);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Autodesk.Storage.Client.Internals
+{
+    public interface IMimeTypes
+    {
+        string GetMimeType(string filename);
+    }
+}
