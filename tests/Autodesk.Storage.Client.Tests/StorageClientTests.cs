@@ -57,5 +57,184 @@ namespace Autodesk.Storage.Client.Tests
             var gone = await Assert.ThrowsAsync<StorageException>(() => client.GetBucketDetailsAsync(keys[1]));
             Assert.Equal(HttpStatusCode.NotFound, gone.StatusCode);
         }
+
+        [Fact]
+        public async Task Objects_AreListedByPrefixAndInPagesDetailedCopiedAndDeleted()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var bucketKey = await StorageServerFixture.NewBucketAsync(client);
+            foreach (var key in new[] { "doc-1", "doc-2", "doc-3", "img-1" })
+            {
+                await StorageServerFixture.PutObjectAsync(client, bucketKey, key, new byte[] { 1, 2, 3 });
+            }
+
+            var seen = new List<string>();
+            var request = new ListObjectRequest { BucketKey = bucketKey, BeginsWith = "doc-", Limit = 2 };
+            do
+            {
+                var page = await client.ListObjectsAsync(request);
+                seen.AddRange(page.Body.Items.Select(o => o.ObjectKey));
+                request.StartAt = page.Body.StartAt;
+            }
+            while (request.StartAt != string.Empty);
+            Assert.Equal(new[] { "doc-1", "doc-2", "doc-3" }, seen);
+
+            var details = await client.GetObjectDetailsAsync(new GetObjectDetailsRequest { BucketKey = bucketKey, ObjectKey = "img-1", IncludeCreatedDate = true, IncludeLastModifiedDate = true });
+            Assert.Equal(3, details.Body.Size);
+            Assert.True(details.Body.CreatedDate > DateTimeOffset.UtcNow.AddMinutes(-5));
+            Assert.NotNull(details.Body.LastModifiedDate);
+            Assert.Null(details.Body.LastAccessedDate);
+
+            var copy = await client.CopyObjectAsync(new CopyObjectRequest { BucketKey = bucketKey, SourceObjectKey = "img-1", DestinationObjectKey = "img-2" });
+            Assert.Equal(details.Body.Sha1, copy.Body.Sha1);
+
+            await client.DeleteObjectAsync(new DeleteObjectRequest { BucketKey = bucketKey, ObjectKey = "img-1" });
+            var left = await client.ListObjectsAsync(new ListObjectRequest { BucketKey = bucketKey, BeginsWith = "img-" });
+            Assert.Equal(new[] { "img-2" }, left.Body.Items.Select(o => o.ObjectKey));
+        }
+
+        [Fact]
+        public async Task SignedResource_UrlReturnsTheObjectsBytes()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var bucketKey = await StorageServerFixture.NewBucketAsync(client);
+            await StorageServerFixture.PutObjectAsync(client, bucketKey, "shared", new byte[] { 7, 8, 9 });
+
+            var signed = await client.CreateSignedResourcesAsync(new CreateSignedResourcesRequest { BucketKey = bucketKey, ObjectKey = "shared", MinutesExpiration = 10 });
+
+            using var http = new HttpClient();
+            Assert.Equal(new byte[] { 7, 8, 9 }, await http.GetByteArrayAsync(signed.Body.SignedUrl));
+            Assert.True(signed.Body.Expiration > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+
+        [Fact]
+        public async Task Access_GrantedThenRevoked_ShowsInBucketDetails()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var bucketKey = await StorageServerFixture.NewBucketAsync(client);
+
+            var granted = await client.GrantAccessAsync(new GrantAccessRequest { BucketKey = bucketKey, Allow = new[] { new Permission { AuthId = "partner-app", Access = StorageAccessKey.Read } } });
+            Assert.Contains(granted.Body.Permissions, p => p.AuthId == "partner-app" && p.Access == StorageAccessKey.Read);
+            var details = await client.GetBucketDetailsAsync(bucketKey);
+            Assert.Contains(details.Body.Permissions, p => p.AuthId == "partner-app" && p.Access == StorageAccessKey.Read);
+
+            await client.RevokeAccessAsync(new RevokeAccessRequest { BucketKey = bucketKey, Revoke = new[] { new RevokeAuthId { AuthId = "partner-app" } } });
+            details = await client.GetBucketDetailsAsync(bucketKey);
+            Assert.DoesNotContain(details.Body.Permissions, p => p.AuthId == "partner-app");
+        }
+
+        [Fact]
+        public async Task Upload_PartsSentToTheirUrls_CompleteIntoOneObject_AndAWrongETagIsReportedWithTheParts()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var bucketKey = await StorageServerFixture.NewBucketAsync(client);
+            var urls = await client.GetUploadUrls(new GetUploadUrlsRequest { BucketKey = bucketKey, ObjectKey = "joined", Parts = 2 });
+            Assert.Equal(2, urls.Body.Urls.Count);
+            Assert.True(urls.Body.UrlExpiration > DateTimeOffset.UtcNow);
+
+            using var http = new HttpClient();
+            var eTags = new List<string>();
+            foreach (var (url, bytes) in urls.Body.Urls.Zip(new[] { new byte[] { 1, 2 }, new byte[] { 3 } }))
+            {
+                using var sent = await http.PutAsync(url, new ByteArrayContent(bytes));
+                eTags.Add(sent.Headers.ETag.Tag);
+            }
+
+            var wrong = await Assert.ThrowsAsync<MissingOrInvalidPartsException>(() => client.CompleteUpload(new CompleteUploadRequest
+            {
+                BucketKey = bucketKey, ObjectKey = "joined", UploadKey = urls.Body.UploadKey, Size = 3, ETags = new[] { eTags[0], "\"0123\"" }
+            }));
+            Assert.Equal(new[] { 1, 2 }, wrong.ErrorResponse.Parts.Select(p => p.Part));
+            Assert.Equal(new[] { PartStatus.Ok, PartStatus.Invalid }, wrong.ErrorResponse.Parts.Select(p => p.Status));
+            Assert.Equal(3, wrong.ErrorResponse.Size.Detected);
+
+            var completed = await client.CompleteUpload(new CompleteUploadRequest
+            {
+                BucketKey = bucketKey, ObjectKey = "joined", UploadKey = urls.Body.UploadKey, Size = 3, ETags = eTags,
+                UploadContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain")
+            });
+            Assert.Equal(3, completed.Body.Size);
+            Assert.Equal("text/plain", completed.Body.ContentType);
+        }
+
+        [Fact]
+        public async Task SessionStatus_OfAnOpenUpload_IsAcceptedWithTheBytesReceived()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var bucketKey = await StorageServerFixture.NewBucketAsync(client);
+            var urls = await client.GetUploadUrls(new GetUploadUrlsRequest { BucketKey = bucketKey, ObjectKey = "open" });
+            using var http = new HttpClient();
+            (await http.PutAsync(urls.Body.Urls.Single(), new ByteArrayContent(new byte[5]))).Dispose();
+
+            var status = await client.GetSessionStatusAsync(new GetSessionStatusRequest { BucketKey = bucketKey, ObjectKey = "open", SessionId = urls.Body.UploadKey });
+
+            Assert.Equal(HttpStatusCode.Accepted, status.StatusCode);
+            Assert.Equal("5", status.Headers["x-ads-upload-size"]);
+        }
+
+        [Fact]
+        public async Task DownloadUrls_OneObject_NotModifiedForItsOwnETag_AndABatch()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var bucketKey = await StorageServerFixture.NewBucketAsync(client);
+            var data = new byte[] { 4, 5, 6, 7 };
+            await StorageServerFixture.PutObjectAsync(client, bucketKey, "first", data);
+            await StorageServerFixture.PutObjectAsync(client, bucketKey, "second", new byte[] { 1 });
+
+            var url = await client.GetDownloadUrl(new GetDownloadUrlRequest { BucketKey = bucketKey, ObjectInformation = new ObjectInformation { ObjectKey = "first" } });
+            Assert.Equal(S3ObjectStatus.Complete, url.Body.Status);
+            Assert.Equal(4, url.Body.Size);
+            using var http = new HttpClient();
+            Assert.Equal(data, await http.GetByteArrayAsync(url.Body.Url));
+
+            var unchanged = await client.GetDownloadUrl(new GetDownloadUrlRequest { BucketKey = bucketKey, ObjectInformation = new ObjectInformation { ObjectKey = "first", IfNoneMatch = url.Body.Sha1 } });
+            Assert.Equal(HttpStatusCode.NotModified, unchanged.StatusCode);
+            Assert.Null(unchanged.Body);
+
+            var batch = await client.BatchGetDownloadUrls(new BatchGetDownloadUrlsRequest
+            {
+                BucketKey = bucketKey,
+                Requests = new[] { new ObjectInformation { ObjectKey = "first" }, new ObjectInformation { ObjectKey = "second" } }
+            });
+            Assert.Equal(new[] { 4L, 1L }, new[] { batch.Body.Results["first"].Size, batch.Body.Results["second"].Size });
+            Assert.Equal(new byte[] { 1 }, await http.GetByteArrayAsync(batch.Body.Results["second"].Url));
+        }
+
+        [Fact]
+        public async Task RequestsOutsideTheLimits_AreRefusedBeforeSending()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => client.ListBucketsAsync(new ListBucketsRequest { Limit = 0 }));
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => client.ListBucketsAsync(new ListBucketsRequest { Limit = 101 }));
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => client.GetUploadUrls(new GetUploadUrlsRequest { BucketKey = "b", ObjectKey = "o", Parts = 26 }));
+            await Assert.ThrowsAsync<ArgumentException>(() => client.GetUploadUrls(new GetUploadUrlsRequest { BucketKey = "b", ObjectKey = "o", FirstPart = 2 }));
+            var tooMany = Enumerable.Range(0, 25).Select(i => new ObjectInformation { ObjectKey = "o" + i }).ToList();
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => client.BatchGetDownloadUrls(new BatchGetDownloadUrlsRequest { BucketKey = "b", Requests = tooMany }));
+            await Assert.ThrowsAsync<ArgumentNullException>(() => client.CompleteUpload(new CompleteUploadRequest { BucketKey = "b", ObjectKey = "o" }));
+        }
+
+        [Fact]
+        public async Task ErrorReplies_BecomeStorageExceptions_WithTheReasonOrTheWholeBody()
+        {
+            using var provider = _server.CreateProvider();
+            var client = provider.GetRequiredService<IStorageClient>();
+            var missing = await Assert.ThrowsAsync<StorageException>(() => client.GetObjectDetailsAsync(new GetObjectDetailsRequest { BucketKey = StorageServerFixture.NewKey("none"), ObjectKey = "o" }));
+            Assert.Equal("Bucket not found", missing.ErrorSummary);
+            Assert.EndsWith(": Bucket not found", missing.Message);
+
+            using var misdirected = _server.CreateProvider(services => services.Configure<StorageTwoLeggedOptions>(o => o.RestClientOptions.BaseAddress = new Uri(_server.BaseAddress, "elsewhere/")));
+            var noReason = await Assert.ThrowsAsync<StorageException>(() => misdirected.GetRequiredService<IStorageClient>().GetBucketDetailsAsync("any"));
+            Assert.Equal(HttpStatusCode.NotFound, noReason.StatusCode);
+            Assert.Contains("No such resource", noReason.Message);
+            Assert.Null(noReason.ErrorSummary);
+        }
     }
 }

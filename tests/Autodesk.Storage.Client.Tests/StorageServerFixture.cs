@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Autodesk.Storage.Client;
+using Autodesk.Storage.Client.Entities;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using StorageServer;
@@ -46,6 +48,36 @@ namespace Autodesk.Storage.Client.Tests
         }
 
         public static string NewKey(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
+
+        /// <summary>
+        /// Makes a new bucket for a test.
+        /// </summary>
+        public static async Task<string> NewBucketAsync(IStorageClient client)
+        {
+            var bucketKey = NewKey("bucket");
+            await client.CreateBucketAsync(new CreateBucketRequest { BucketKey = bucketKey, PolicyKey = PolicyKey.Transient });
+            return bucketKey;
+        }
+
+        /// <summary>
+        /// Stores an object the way the service's upload protocol goes: a URL, the bytes sent to it, completion.
+        /// </summary>
+        public static async Task<CompleteUploadResponse> PutObjectAsync(IStorageClient client, string bucketKey, string objectKey, byte[] data)
+        {
+            var urls = await client.GetUploadUrls(new GetUploadUrlsRequest { BucketKey = bucketKey, ObjectKey = objectKey });
+            using var http = new HttpClient();
+            using var sent = await http.PutAsync(urls.Body.Urls.Single(), new ByteArrayContent(data));
+            sent.EnsureSuccessStatusCode();
+            var completed = await client.CompleteUpload(new CompleteUploadRequest
+            {
+                BucketKey = bucketKey,
+                ObjectKey = objectKey,
+                UploadKey = urls.Body.UploadKey,
+                Size = data.Length,
+                ETags = new[] { sent.Headers.ETag.Tag }
+            });
+            return completed.Body;
+        }
     }
 
     [CollectionDefinition(Name)]
