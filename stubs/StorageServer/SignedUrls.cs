@@ -80,9 +80,10 @@ namespace StorageServer
                     }
 
                     var eTags = (body.ETags ?? new List<string>()).Select(e => e.Trim('"')).ToList();
+                    bool Fits(int part) => part <= eTags.Count && upload.PartMd5.TryGetValue(part, out var md5) && md5 == eTags[part - 1];
                     var complete = eTags.Count > 0
                         && eTags.Count == upload.Parts.Count
-                        && eTags.Select((eTag, index) => upload.PartMd5.TryGetValue(index + 1, out var md5) && md5 == eTag).All(fits => fits)
+                        && Enumerable.Range(1, eTags.Count).All(Fits)
                         && upload.Received == body.Size;
                     if (!complete)
                     {
@@ -97,7 +98,7 @@ namespace StorageServer
                                 size = p.Value.LongLength,
                                 eTag = upload.PartMd5[p.Key],
                                 // With no ETags to check against, every part that the service holds fits.
-                                status = eTags.Count == 0 || (p.Key <= eTags.Count && eTags[p.Key - 1] == upload.PartMd5[p.Key]) ? "Ok" : "Invalid"
+                                status = eTags.Count == 0 || Fits(p.Key) ? "Ok" : "Invalid"
                             })
                         }, statusCode: 400);
                     }
