@@ -98,7 +98,7 @@ namespace StorageServer
                                 size = p.Value.LongLength,
                                 eTag = upload.PartMd5[p.Key],
                                 // With no ETags to check against, every part that the service holds fits.
-                                status = eTags.Count == 0 || Fits(p.Key) ? "Ok" : "Invalid"
+                                status = eTags.Count == 0 || Fits(p.Key) ? "Ok" : "Unexpected"
                             })
                         }, statusCode: 400);
                     }

@@ -149,7 +149,7 @@ namespace Autodesk.Storage.Client.Tests
                 BucketKey = bucketKey, ObjectKey = "joined", UploadKey = urls.Body.UploadKey, Size = 3, ETags = new[] { eTags[0], "\"0123\"" }
             }));
             Assert.Equal(new[] { 1, 2 }, wrong.ErrorResponse.Parts.Select(p => p.Part));
-            Assert.Equal(new[] { PartStatus.Ok, PartStatus.Invalid }, wrong.ErrorResponse.Parts.Select(p => p.Status));
+            Assert.Equal(new[] { PartStatus.Ok, PartStatus.Unexpected }, wrong.ErrorResponse.Parts.Select(p => p.Status));
             Assert.Equal(3, wrong.ErrorResponse.Size.Detected);
 
             var completed = await client.CompleteUpload(new CompleteUploadRequest
