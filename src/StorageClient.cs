@@ -275,7 +275,7 @@ namespace Autodesk.Storage.Client
                         .AddPathFragment(Uri.EscapeDataString(request.BucketKey))
                         .AddPathFragment("objects")
                         .QueryItem("limit", request.Limit)
-                        .QueryItem("beginsWith", request.BeginsWith == null ? null : Uri.EscapeDataString(request.BeginsWith))
+                        .QueryItem("beginsWith", request.BeginsWith)
                         .QueryItem("startAt", request.StartAt)
                         .SendingNoBody
                         .WithExceptionOnFailure(async http => await HandleReasonErrorResponses(request.BucketKey, $"Unable to list objects in {request.BucketKey}", http).ConfigureAwait(false))

@@ -200,12 +200,37 @@ namespace StorageServer
                 }
             });
 
-            app.MapGet("/s3/{token}", (string token) => ServeObject(store, token, SignedKind.Object));
+            app.MapGet("/s3/{token}", (HttpContext http, string token) => ServeObject(http, store, token, SignedKind.Object));
 
-            app.MapGet("/signed/{token}", (string token) => ServeObject(store, token, SignedKind.Resource));
+            app.MapGet("/signed/{token}", (HttpContext http, string token) => ServeObject(http, store, token, SignedKind.Resource));
+
+            // A signed resource is read and written: a PUT replaces the object's bytes.
+            app.MapPut("/signed/{token}", async (HttpContext http, string token) =>
+            {
+                var data = await ReadBody(http.Request);
+                lock (store.Lock)
+                {
+                    var target = store.Resolve(token, SignedKind.Resource);
+                    if (target == null)
+                    {
+                        return S3Error(403, "AccessDenied", "Request has expired or is not signed");
+                    }
+
+                    if (!TryGetObject(store, target.BucketKey, target.ObjectKey, out _, out var stored, out _))
+                    {
+                        return S3Error(404, "NoSuchKey", "The specified key does not exist");
+                    }
+
+                    stored.Write(data);
+                    return Results.Ok();
+                }
+            });
         }
 
-        private static IResult ServeObject(Store store, string token, SignedKind kind)
+        /// <summary>
+        /// The object's bytes with the headers stored with it, where the signed URL names none in their place.
+        /// </summary>
+        private static IResult ServeObject(HttpContext http, Store store, string token, SignedKind kind)
         {
             lock (store.Lock)
             {
@@ -221,7 +246,10 @@ namespace StorageServer
                 }
 
                 stored.Accessed = DateTimeOffset.UtcNow;
-                return Results.Bytes(stored.Data, stored.ContentType, lastModified: stored.Modified,
+                http.Response.Headers.ContentDisposition = target.ContentDisposition ?? stored.ContentDisposition;
+                http.Response.Headers.ContentEncoding = stored.ContentEncoding;
+                http.Response.Headers.CacheControl = target.CacheControl ?? stored.CacheControl;
+                return Results.Bytes(stored.Data, target.ContentType ?? stored.ContentType, lastModified: stored.Modified,
                     entityTag: new EntityTagHeaderValue($"\"{stored.Sha1}\""), enableRangeProcessing: true);
             }
         }
@@ -233,7 +261,11 @@ namespace StorageServer
                 Kind = SignedKind.Object,
                 BucketKey = bucketKey,
                 ObjectKey = stored.Key,
-                Expires = DateTimeOffset.UtcNow + UrlLifetime
+                Expires = DateTimeOffset.UtcNow + UrlLifetime,
+                // A download URL's response-… values are served in place of the object's own.
+                ContentType = http.Request.Query["response-content-type"],
+                ContentDisposition = http.Request.Query["response-content-disposition"],
+                CacheControl = http.Request.Query["response-cache-control"]
             });
             return new
             {

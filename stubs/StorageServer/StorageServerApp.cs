@@ -20,6 +20,20 @@ namespace StorageServer
             builder.Services.AddSingleton<Store>();
             var app = builder.Build();
             var store = app.Services.GetRequiredService<Store>();
+            app.Use((http, next) =>
+            {
+                // ASP.NET Core decodes a path but for %2F, which stays in a route value: an object key is held
+                // as the caller gave it, "/" and all.
+                foreach (var name in new[] { "objectKey", "newObjectKey" })
+                {
+                    if (http.Request.RouteValues[name] is string key)
+                    {
+                        http.Request.RouteValues[name] = key.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase);
+                    }
+                }
+
+                return next(http);
+            });
             MapBuckets(app, store);
             MapObjects(app, store);
             MapSignedUrls(app, store);

@@ -77,19 +77,18 @@ namespace StorageServer
         public StoredObject(string key, byte[] data)
         {
             Key = key;
-            Data = data;
-            Sha1 = Convert.ToHexStringLower(SHA1.HashData(data));
-            Created = Modified = Accessed = DateTimeOffset.UtcNow;
+            Created = Accessed = DateTimeOffset.UtcNow;
+            Write(data);
         }
 
         public string Key { get; }
 
-        public byte[] Data { get; }
+        public byte[] Data { get; private set; }
 
         /// <summary>
-        /// Taken when the object is stored; it also serves as the object's ETag.
+        /// Taken when the bytes are stored; it also serves as the object's ETag.
         /// </summary>
-        public string Sha1 { get; }
+        public string Sha1 { get; private set; }
 
         public string ContentType { get; set; } = "application/octet-stream";
 
@@ -104,6 +103,16 @@ namespace StorageServer
         public DateTimeOffset Modified { get; set; }
 
         public DateTimeOffset Accessed { get; set; }
+
+        /// <summary>
+        /// Replaces the object's bytes; its size, SHA-1 and modified date follow.
+        /// </summary>
+        public void Write(byte[] data)
+        {
+            Data = data;
+            Sha1 = Convert.ToHexStringLower(SHA1.HashData(data));
+            Modified = DateTimeOffset.UtcNow;
+        }
 
         public StoredObject CopyAs(string key) => new StoredObject(key, Data)
         {
@@ -151,5 +160,14 @@ namespace StorageServer
         public DateTimeOffset Expires { get; set; }
 
         public bool SingleUse { get; set; }
+
+        /// <summary>
+        /// What a download URL serves in place of the object's own headers; null keeps the object's.
+        /// </summary>
+        public string ContentType { get; set; }
+
+        public string ContentDisposition { get; set; }
+
+        public string CacheControl { get; set; }
     }
 }

@@ -39,6 +39,7 @@ namespace Autodesk.Storage.Client.Tests
 
             var seen = new List<string>();
             var request = new ListBucketsRequest { Region = BucketRegion.Europe, Limit = 2, StartAt = prefix };
+            var pages = 0;
             do
             {
                 var page = await client.ListBucketsAsync(request);
@@ -46,7 +47,7 @@ namespace Autodesk.Storage.Client.Tests
                 seen.AddRange(page.Body.Items.Select(b => b.BucketKey).Where(k => k.StartsWith(prefix)));
                 request.StartAt = page.Body.NextStartAt;
             }
-            while (request.StartAt != null && request.StartAt.StartsWith(prefix));
+            while (request.StartAt != null && request.StartAt.StartsWith(prefix) && ++pages < 5);
             Assert.Equal(keys, seen);
 
             var details = await client.GetBucketDetailsAsync(keys[1]);
@@ -64,38 +65,40 @@ namespace Autodesk.Storage.Client.Tests
             using var provider = _server.CreateProvider();
             var client = provider.GetRequiredService<IStorageClient>();
             var bucketKey = await StorageServerFixture.NewBucketAsync(client);
-            foreach (var key in new[] { "doc-1", "doc-2", "doc-3", "img-1" })
+            foreach (var key in new[] { "docs/1", "docs/2", "docs/3", "img/1" })
             {
                 await StorageServerFixture.PutObjectAsync(client, bucketKey, key, new byte[] { 1, 2, 3 });
             }
 
             var seen = new List<string>();
-            var request = new ListObjectRequest { BucketKey = bucketKey, BeginsWith = "doc-", Limit = 2 };
+            var request = new ListObjectRequest { BucketKey = bucketKey, BeginsWith = "docs/", Limit = 2 };
+            var pages = 0;
             do
             {
                 var page = await client.ListObjectsAsync(request);
                 seen.AddRange(page.Body.Items.Select(o => o.ObjectKey));
                 request.StartAt = page.Body.StartAt;
             }
-            while (request.StartAt != string.Empty);
-            Assert.Equal(new[] { "doc-1", "doc-2", "doc-3" }, seen);
+            while (request.StartAt != string.Empty && ++pages < 5);
+            Assert.Equal(new[] { "docs/1", "docs/2", "docs/3" }, seen);
 
-            var details = await client.GetObjectDetailsAsync(new GetObjectDetailsRequest { BucketKey = bucketKey, ObjectKey = "img-1", IncludeCreatedDate = true, IncludeLastModifiedDate = true });
+            var details = await client.GetObjectDetailsAsync(new GetObjectDetailsRequest { BucketKey = bucketKey, ObjectKey = "img/1", IncludeCreatedDate = true, IncludeLastModifiedDate = true });
             Assert.Equal(3, details.Body.Size);
             Assert.True(details.Body.CreatedDate > DateTimeOffset.UtcNow.AddMinutes(-5));
             Assert.NotNull(details.Body.LastModifiedDate);
             Assert.Null(details.Body.LastAccessedDate);
 
-            var copy = await client.CopyObjectAsync(new CopyObjectRequest { BucketKey = bucketKey, SourceObjectKey = "img-1", DestinationObjectKey = "img-2" });
+            var copy = await client.CopyObjectAsync(new CopyObjectRequest { BucketKey = bucketKey, SourceObjectKey = "img/1", DestinationObjectKey = "img/copy 1" });
+            Assert.Equal("img/copy 1", copy.Body.ObjectKey);
             Assert.Equal(details.Body.Sha1, copy.Body.Sha1);
 
-            await client.DeleteObjectAsync(new DeleteObjectRequest { BucketKey = bucketKey, ObjectKey = "img-1" });
-            var left = await client.ListObjectsAsync(new ListObjectRequest { BucketKey = bucketKey, BeginsWith = "img-" });
-            Assert.Equal(new[] { "img-2" }, left.Body.Items.Select(o => o.ObjectKey));
+            await client.DeleteObjectAsync(new DeleteObjectRequest { BucketKey = bucketKey, ObjectKey = "img/1" });
+            var left = await client.ListObjectsAsync(new ListObjectRequest { BucketKey = bucketKey, BeginsWith = "img/" });
+            Assert.Equal(new[] { "img/copy 1" }, left.Body.Items.Select(o => o.ObjectKey));
         }
 
         [Fact]
-        public async Task SignedResource_UrlReturnsTheObjectsBytes()
+        public async Task SignedResource_UrlReturnsTheObjectsBytes_AndReplacesThem()
         {
             using var provider = _server.CreateProvider();
             var client = provider.GetRequiredService<IStorageClient>();
@@ -107,6 +110,9 @@ namespace Autodesk.Storage.Client.Tests
             using var http = new HttpClient();
             Assert.Equal(new byte[] { 7, 8, 9 }, await http.GetByteArrayAsync(signed.Body.SignedUrl));
             Assert.True(signed.Body.Expiration > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+
+            (await http.PutAsync(signed.Body.SignedUrl, new ByteArrayContent(new byte[] { 1, 2 }))).EnsureSuccessStatusCode();
+            Assert.Equal(new byte[] { 1, 2 }, await http.GetByteArrayAsync(signed.Body.SignedUrl));
         }
 
         [Fact]
@@ -184,26 +190,28 @@ namespace Autodesk.Storage.Client.Tests
             var client = provider.GetRequiredService<IStorageClient>();
             var bucketKey = await StorageServerFixture.NewBucketAsync(client);
             var data = new byte[] { 4, 5, 6, 7 };
-            await StorageServerFixture.PutObjectAsync(client, bucketKey, "first", data);
-            await StorageServerFixture.PutObjectAsync(client, bucketKey, "second", new byte[] { 1 });
+            await StorageServerFixture.PutObjectAsync(client, bucketKey, "docs/first", data);
+            await StorageServerFixture.PutObjectAsync(client, bucketKey, "docs/second", new byte[] { 1 });
 
-            var url = await client.GetDownloadUrl(new GetDownloadUrlRequest { BucketKey = bucketKey, ObjectInformation = new ObjectInformation { ObjectKey = "first" } });
+            var url = await client.GetDownloadUrl(new GetDownloadUrlRequest { BucketKey = bucketKey, ObjectInformation = new ObjectInformation { ObjectKey = "docs/first", ResponseContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/csv") } });
             Assert.Equal(S3ObjectStatus.Complete, url.Body.Status);
             Assert.Equal(4, url.Body.Size);
             using var http = new HttpClient();
-            Assert.Equal(data, await http.GetByteArrayAsync(url.Body.Url));
+            using var served = await http.GetAsync(url.Body.Url);
+            Assert.Equal(data, await served.Content.ReadAsByteArrayAsync());
+            Assert.Equal("text/csv", served.Content.Headers.ContentType.MediaType);
 
-            var unchanged = await client.GetDownloadUrl(new GetDownloadUrlRequest { BucketKey = bucketKey, ObjectInformation = new ObjectInformation { ObjectKey = "first", IfNoneMatch = url.Body.Sha1 } });
+            var unchanged = await client.GetDownloadUrl(new GetDownloadUrlRequest { BucketKey = bucketKey, ObjectInformation = new ObjectInformation { ObjectKey = "docs/first", IfNoneMatch = url.Body.Sha1 } });
             Assert.Equal(HttpStatusCode.NotModified, unchanged.StatusCode);
             Assert.Null(unchanged.Body);
 
             var batch = await client.BatchGetDownloadUrls(new BatchGetDownloadUrlsRequest
             {
                 BucketKey = bucketKey,
-                Requests = new[] { new ObjectInformation { ObjectKey = "first" }, new ObjectInformation { ObjectKey = "second" } }
+                Requests = new[] { new ObjectInformation { ObjectKey = "docs/first" }, new ObjectInformation { ObjectKey = "docs/second" } }
             });
-            Assert.Equal(new[] { 4L, 1L }, new[] { batch.Body.Results["first"].Size, batch.Body.Results["second"].Size });
-            Assert.Equal(new byte[] { 1 }, await http.GetByteArrayAsync(batch.Body.Results["second"].Url));
+            Assert.Equal(new[] { 4L, 1L }, new[] { batch.Body.Results["docs/first"].Size, batch.Body.Results["docs/second"].Size });
+            Assert.Equal(new byte[] { 1 }, await http.GetByteArrayAsync(batch.Body.Results["docs/second"].Url));
         }
 
         [Fact]
