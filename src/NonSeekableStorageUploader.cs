@@ -98,9 +98,6 @@ namespace Autodesk.Storage.Client
 
 			Stopwatch stopwatch = Stopwatch.StartNew();
 
-			tracingScope.TagWith(TracingConstants.TagKeyBucket, components.BucketKey);
-			tracingScope.TagWith(TracingConstants.TagKeyObject, components.ObjectKey);
-
 			// The stream is read part by part as the uploader asks for them. An empty stream yields no
 			// first part and is rejected before any request is sent.
 			using IStorageAsyncEnumerator<Stream> parts = _enumeratorFactory.Create(request.ContentStream, progress, _partSize, request.TotalBytes);
@@ -110,7 +107,7 @@ namespace Autodesk.Storage.Client
 				? await _uploader.UploadSeekablePartsInParallelAsync(creationData, request.UploadKey, parts, ct).ConfigureAwait(false)
 				: await _uploader.UploadSeekablePartsInSeriesAsync(creationData, request.UploadKey, parts, ct).ConfigureAwait(false);
 
-			_logger.LogDebug("Uploaded {StorageObjectSize} bytes in {ElapsedMilliseconds} ms", uploaded?.Size, stopwatch.ElapsedMilliseconds);
+			_logger.LogDebug("Uploaded {StorageObjectSize} bytes in {ElapsedMilliseconds} ms", uploaded.Size, stopwatch.ElapsedMilliseconds);
 			return uploaded;
 		}
 	}

@@ -97,9 +97,8 @@ namespace Autodesk.Storage.Client
 				reporter = new ContextualProgress(progress) { TotalLength = headers.ContentLength ?? response.Size };
 			}
 
-			var hasher = _hasherFactory.Create(destination);
 			string sha1;
-			try
+			using (var hasher = _hasherFactory.Create(destination))
 			{
 				await _copier.CopyAsync(response.Body,
 					async (offset, token) => (await _s3Client.Download(request, RangeFrom(request.Range, offset), token).ConfigureAwait(false)).Body,
@@ -110,10 +109,6 @@ namespace Autodesk.Storage.Client
 
 				// Only a whole download can be checked against the object's SHA-1.
 				sha1 = hasher.ValidateHash(request.Range == null ? response.Sha1 : null);
-			}
-			finally
-			{
-				(hasher as IDisposable)?.Dispose();
 			}
 
 			_logger.LogDebug("Downloaded object with SHA-1 {Sha1}", sha1);

@@ -1,8 +1,9 @@
+using System;
 using System.IO;
 
 namespace Autodesk.Storage.Client.Internals
 {
-    public interface IDownloadStreamHasher
+    public interface IDownloadStreamHasher : IDisposable
     {
         /// <summary>
         /// Bytes written here are hashed on their way to the wrapped destination.

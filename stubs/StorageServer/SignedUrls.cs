@@ -79,7 +79,7 @@ namespace StorageServer
                         return Reason(404, "Bucket not found");
                     }
 
-                    var eTags = (body.ETags ?? new List<string>()).Select(e => e.Trim('"')).ToList();
+                    var eTags = body.ETags ?? new List<string>();
                     bool Fits(int part) => part <= eTags.Count && upload.PartMd5.TryGetValue(part, out var md5) && md5 == eTags[part - 1];
                     var complete = eTags.Count > 0
                         && eTags.Count == upload.Parts.Count

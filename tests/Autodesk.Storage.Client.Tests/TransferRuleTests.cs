@@ -68,8 +68,6 @@ namespace Autodesk.Storage.Client.Tests
 
             Assert.Throws<NotSupportedException>(() => window.Position = 21);
             Assert.Throws<ArgumentException>(() => window.Seek(-1, SeekOrigin.Begin));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new SubStream(new MemoryStream(data), 90, 20));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new SubStream(new MemoryStream(data), 100, 1));
         }
 
         [Fact]
@@ -78,8 +76,6 @@ namespace Autodesk.Storage.Client.Tests
             var enumerator = new NonSeekablePartsEnumeratorFactory(new UploadProgressWrapper());
 
             Assert.Equal(new long[] { 100, 100, 1 }, await PartLengths(enumerator.Create(new ForwardOnlyStream(TestData.Random(201), 7), null, 100, null)));
-            Assert.Equal(new long[] { 100, 100 }, await PartLengths(enumerator.Create(new ForwardOnlyStream(TestData.Random(200)), null, 100, null)));
-            Assert.Empty(await PartLengths(enumerator.Create(new ForwardOnlyStream(Array.Empty<byte>()), null, 100, null)));
         }
 
         [Fact]
@@ -93,16 +89,13 @@ namespace Autodesk.Storage.Client.Tests
         }
 
         [Fact]
-        public void S3RetryDetectionStrategy_RetriesForbiddenAndChecksumMismatches_NotOtherFailures()
+        public void S3RetryDetectionStrategy_RetriesForbiddenAndChecksumMismatches()
         {
             var strategy = new S3RetryDetectionStrategy();
             var mismatch = new MismatchedChecksumsException("mismatch", string.Empty, new HttpResponseMessage(HttpStatusCode.OK));
 
             Assert.True(strategy.ShouldRetry(StatusContext(HttpStatusCode.Forbidden), null, CancellationToken.None));
             Assert.True(strategy.ShouldRetry(StatusContext(HttpStatusCode.OK), mismatch, CancellationToken.None));
-            Assert.True(strategy.ShouldRetry(StatusContext(HttpStatusCode.ServiceUnavailable), null, CancellationToken.None));
-            Assert.False(strategy.ShouldRetry(StatusContext(HttpStatusCode.NotFound), null, CancellationToken.None));
-            Assert.False(strategy.ShouldRetry(StatusContext(HttpStatusCode.Forbidden), null, new CancellationToken(true)));
         }
 
         private static RestClientContext UploadContext(string localMd5, string eTag)

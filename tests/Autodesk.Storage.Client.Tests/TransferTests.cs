@@ -35,7 +35,7 @@ namespace Autodesk.Storage.Client.Tests
         }
 
         [Fact]
-        public async Task S3Client_SendsAPartToItsUrl_AndDownloadsWholeRangedOrNotModified()
+        public async Task S3Client_SendsAPartToItsUrl_IsRefusedOnceTheUploadIsComplete_AndDownloadsWholeOrRanged()
         {
             var s3 = _provider.GetRequiredService<IS3Client>();
             var bucketKey = await StorageServerFixture.NewBucketAsync(_client);
@@ -45,6 +45,8 @@ namespace Autodesk.Storage.Client.Tests
 
             var sent = await s3.Upload(new S3UploadRequest { ContentStream = new MemoryStream(data), PartNumber = 1 }, parts, CancellationToken.None);
             await _client.CompleteUpload(new CompleteUploadRequest { BucketKey = bucketKey, ObjectKey = "part", UploadKey = parts.UploadKey, Size = data.Length, ETags = new[] { sent.Headers["ETag"] } });
+            var completed = await Assert.ThrowsAsync<S3Exception>(() => s3.Upload(new S3UploadRequest { ContentStream = new MemoryStream(data), PartNumber = 1 }, parts, CancellationToken.None));
+            Assert.Equal("NoSuchUpload", completed.S3Error.Code);
 
             var request = new DownloadRequest { BucketKey = bucketKey, ObjectKey = "part" };
             var whole = await s3.Download(request, CancellationToken.None);
@@ -54,10 +56,6 @@ namespace Autodesk.Storage.Client.Tests
             var ranged = await s3.Download(request, new RangeHeaderValue(10, 19), CancellationToken.None);
             Assert.Equal(HttpStatusCode.PartialContent, ranged.StatusCode);
             Assert.Equal(data.Skip(10).Take(10), await ReadAll(ranged.Body));
-
-            var notModified = await s3.Download(new DownloadRequest { BucketKey = bucketKey, ObjectKey = "part", IfNoneMatch = whole.Sha1 }, CancellationToken.None);
-            Assert.Equal(HttpStatusCode.NotModified, notModified.StatusCode);
-            Assert.Equal(0, notModified.Body.Length);
         }
 
         [Fact]

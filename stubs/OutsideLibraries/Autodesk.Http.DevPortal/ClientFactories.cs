@@ -23,24 +23,17 @@ namespace Autodesk.Http.DevPortal
     public abstract class ClientFactoryBase<T> : IClientFactory<T>
     {
         private readonly IServiceProvider _serviceProvider;
-        private readonly bool _validateOptions;
 
         /// <param name="serviceProvider">Handed to the pipeline's configuration.</param>
-        /// <param name="validateOptions">Whether <see cref="Create"/> refuses null options itself.</param>
+        /// <param name="validateOptions">Not acted on here: both of the library's factories pass false.</param>
         protected ClientFactoryBase(IServiceProvider serviceProvider, bool validateOptions)
         {
             Check.IsNotNull(serviceProvider, nameof(serviceProvider));
             _serviceProvider = serviceProvider;
-            _validateOptions = validateOptions;
         }
 
         public T Create(RestClientOptions options, Action<IRestClientPipelineBuilder, IServiceProvider> configure)
         {
-            if (_validateOptions)
-            {
-                Check.IsNotNull(options, nameof(options));
-            }
-
             var builder = new RestClientPipelineBuilder();
             configure?.Invoke(builder, _serviceProvider);
             return CreateBare(options, builder);

@@ -11,7 +11,6 @@ namespace Autodesk.Http.Fluent.Implementation
     {
         public FluentRestException(HttpResponseMessage input, string message) : base(message)
         {
-            Response = input;
             StatusCode = input?.StatusCode;
         }
 
@@ -22,7 +21,6 @@ namespace Autodesk.Http.Fluent.Implementation
 
         public FluentRestException(HttpResponseMessage input, string message, Exception innerException) : base(message, innerException)
         {
-            Response = input;
             StatusCode = input?.StatusCode;
         }
 
@@ -31,9 +29,6 @@ namespace Autodesk.Http.Fluent.Implementation
             ErrorSummary = info.GetString(nameof(ErrorSummary));
             StatusCode = (HttpStatusCode?)(int?)info.GetValue(nameof(StatusCode), typeof(int?));
         }
-
-        [field: NonSerialized]
-        public HttpResponseMessage Response { get; }
 
         public HttpStatusCode? StatusCode { get; }
 

@@ -98,14 +98,12 @@ namespace Autodesk.Http.Pipeline
     {
         private readonly ExponentialBackoff _backoff;
         private readonly HttpRetryDetectionStrategy _strategy;
-        private readonly string _linkName;
         private readonly bool _retryAfter;
 
-        public RetryHandler(ExponentialBackoff backoff, HttpRetryDetectionStrategy strategy, string linkName, bool retryAfter)
+        public RetryHandler(ExponentialBackoff backoff, HttpRetryDetectionStrategy strategy, bool retryAfter)
         {
             _backoff = backoff;
             _strategy = strategy ?? new HttpRetryDetectionStrategy();
-            _linkName = linkName;
             _retryAfter = retryAfter;
         }
 
@@ -113,12 +111,6 @@ namespace Autodesk.Http.Pipeline
         {
             for (var retry = 0; ; retry++)
             {
-                if (_linkName != null)
-                {
-                    // The link holds which retry this try is, for the handlers after it.
-                    context.RequestContext.Request.Properties[_linkName] = retry;
-                }
-
                 context.ResponseContext.Response = null;
                 context.ResponseContext.HttpResponse = null;
                 context.ResponseContext.Sent = false;

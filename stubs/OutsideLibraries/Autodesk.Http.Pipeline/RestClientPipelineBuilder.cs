@@ -35,7 +35,7 @@ namespace Autodesk.Http.Pipeline
 
         public IRestClientPipelineBuilder WithRetry(string handlerName, ExponentialBackoff strategy, HttpRetryDetectionStrategy strategyGettor, string retryLinkName, bool retryAfter = false)
         {
-            _outerHandlers.Add(new RetryHandler(strategy, strategyGettor, retryLinkName, retryAfter));
+            _outerHandlers.Add(new RetryHandler(strategy, strategyGettor, retryAfter));
             return this;
         }
 
