@@ -210,15 +210,10 @@ namespace StorageServer
                 var data = await ReadBody(http.Request);
                 lock (store.Lock)
                 {
-                    var target = store.Resolve(token, SignedKind.Resource);
-                    if (target == null)
+                    var refused = ResolveObject(store, token, SignedKind.Resource, out _, out var stored);
+                    if (refused != null)
                     {
-                        return S3Error(403, "AccessDenied", "Request has expired or is not signed");
-                    }
-
-                    if (!TryGetObject(store, target.BucketKey, target.ObjectKey, out _, out var stored, out _))
-                    {
-                        return S3Error(404, "NoSuchKey", "The specified key does not exist");
+                        return refused;
                     }
 
                     stored.Write(data);
@@ -234,15 +229,10 @@ namespace StorageServer
         {
             lock (store.Lock)
             {
-                var target = store.Resolve(token, kind);
-                if (target == null)
+                var refused = ResolveObject(store, token, kind, out var target, out var stored);
+                if (refused != null)
                 {
-                    return S3Error(403, "AccessDenied", "Request has expired or is not signed");
-                }
-
-                if (!TryGetObject(store, target.BucketKey, target.ObjectKey, out _, out var stored, out _))
-                {
-                    return S3Error(404, "NoSuchKey", "The specified key does not exist");
+                    return refused;
                 }
 
                 stored.Accessed = DateTimeOffset.UtcNow;
@@ -252,6 +242,23 @@ namespace StorageServer
                 return Results.Bytes(stored.Data, target.ContentType ?? stored.ContentType, lastModified: stored.Modified,
                     entityTag: new EntityTagHeaderValue($"\"{stored.Sha1}\""), enableRangeProcessing: true);
             }
+        }
+
+        /// <summary>
+        /// The object that a signed URL names, or the S3 error that refuses it (null when there is none). The caller holds the lock.
+        /// </summary>
+        private static IResult ResolveObject(Store store, string token, SignedKind kind, out SignedTarget target, out StoredObject stored)
+        {
+            stored = null;
+            target = store.Resolve(token, kind);
+            if (target == null)
+            {
+                return S3Error(403, "AccessDenied", "Request has expired or is not signed");
+            }
+
+            return TryGetObject(store, target.BucketKey, target.ObjectKey, out _, out stored, out _)
+                ? null
+                : S3Error(404, "NoSuchKey", "The specified key does not exist");
         }
 
         private static object DownloadJson(HttpContext http, Store store, string bucketKey, StoredObject stored)
