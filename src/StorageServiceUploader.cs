@@ -120,8 +120,8 @@ namespace Autodesk.Storage.Client
         uploadsPerformed++;
       }
 
-      // The status of the last chunk's response is never checked here, so the caller receives it
-      // unvalidated.
+      // The last chunk's response is checked here, after the loop, and must be OK.
+      this.ValidatePreviousResponse(request, response, uploadsPerformed, amountOfUploadsScheduled);
       return response;
     }
 
@@ -154,7 +154,7 @@ namespace Autodesk.Storage.Client
 
       if (!respondedWithAccepted && !respondedWithOk)
       {
-        throw new StorageServiceException(response.StatusCode, $"Unable to upload to {request.ObjectKey} in {request.BucketKey}. {uploadsPerformed} out of {amountOfUploadsScheduled} have been performed and the status code is {response.StatusCode}. If all uploads have been performed, the status code should be {HttpStatusCode.Accepted}; otherwise it should be {HttpStatusCode.OK}.");
+        throw new StorageServiceException(response.StatusCode, $"Unable to upload to {request.ObjectKey} in {request.BucketKey}. {uploadsPerformed} out of {amountOfUploadsScheduled} have been performed and the status code is {response.StatusCode}. If all uploads have been performed, the status code should be {HttpStatusCode.OK}; otherwise it should be {HttpStatusCode.Accepted}.");
       }
     }
 

@@ -9,8 +9,8 @@ namespace Autodesk.Storage.Client
   {
     public static bool HasMoreParts(this Stream stream)
     {
-      // Counts as done once the position reaches the final byte, not only after it.
-      return stream.Position < (stream.Length - 1);
+      // Counts as done once the position is past the final byte.
+      return stream.Position < stream.Length;
     }
   }
 }

@@ -105,19 +105,29 @@ namespace Autodesk.Storage.Client.Internals
             {
                 var urlProvider = _urlProviderFactory.GetUploadPartsUrlProvider(uploadInfo.ObjectCreationData, uploadKey);
                 var tasks = new List<Task<string>>();
-                var fileLength = await GeneratePartTasksAsync(uploadInfo, uploadKey, partEnumerator,
-                    (normalUploadPartTask, partCount) =>
-                    {
-                        // The part task is already running. Collecting it without awaiting lets
-                        // the next part be read while earlier ones upload.
-                        tasks.Add(Task.Run(() => normalUploadPartTask, mergedCancel.Token));
-                        return Task.CompletedTask;
-                    }, urlProvider, groupCancel, mergedCancel.Token).ConfigureAwait(false);
+                long fileLength = 0;
+                try
+                {
+                    fileLength = await GeneratePartTasksAsync(uploadInfo, uploadKey, partEnumerator,
+                        (normalUploadPartTask, partCount) =>
+                        {
+                            // The part task is already running. Collecting it without awaiting lets
+                            // the next part be read while earlier ones upload.
+                            tasks.Add(Task.Run(() => normalUploadPartTask, mergedCancel.Token));
+                            return Task.CompletedTask;
+                        }, urlProvider, groupCancel, mergedCancel.Token).ConfigureAwait(false);
+                }
+                catch (ResumableUploadException) when (groupCancel.IsCancellationRequested)
+                {
+                    // A failed part cancelled the group and so the reading of further parts. The
+                    // parts started are awaited below, and the failed part's own error is thrown.
+                }
 
                 try
                 {
                     // WhenAll returns results in the order tasks were added, which is part order,
-                    // whatever order they finish in.
+                    // whatever order they finish in. It throws a failed part's error; a part that was
+                    // cancelled adds none.
                     var etags = await Task.WhenAll(tasks).ConfigureAwait(false);
 
                     return await CompleteUpload(uploadInfo, urlProvider.UploadKey, etags, fileLength, ct).ConfigureAwait(false);

@@ -156,12 +156,14 @@ namespace Autodesk.Storage.Client.Internals
 
         public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
-            // No bytes remain, so no base read starts; EndRead recognises the marker and returns
-            // 0.
+            // No bytes remain, so no base read starts; the callback is still called, and EndRead
+            // recognises the marker and returns 0.
             if (!ClampCount(ref count))
             {
                 // Return a dummy async handle
-                return new FinishedAsyncResult(state);
+                var finished = new FinishedAsyncResult(state);
+                callback?.Invoke(finished);
+                return finished;
             }
 
             return base.BeginRead(buffer, offset, count, callback, state);
@@ -196,7 +198,8 @@ namespace Autodesk.Storage.Client.Internals
 
         #region Nested types
         /// <summary>
-        /// Marker for a read with nothing to do. It completed synchronously and has no wait handle.
+        /// Marker for a read with nothing to do. It completed synchronously, and its wait handle is
+        /// already set.
         /// </summary>
         private class FinishedAsyncResult : IAsyncResult
         {
@@ -207,7 +210,7 @@ namespace Autodesk.Storage.Client.Internals
 
             public bool IsCompleted => true;
 
-            public System.Threading.WaitHandle AsyncWaitHandle => throw new NotSupportedException("Should not wait on already completed synchronous result");
+            public System.Threading.WaitHandle AsyncWaitHandle { get; } = new System.Threading.ManualResetEvent(true);
 
             public object AsyncState { get; }
 

@@ -58,8 +58,7 @@ namespace Autodesk.Storage.Client.Internals
                 return await GetPartFromCohort(cohort.Value, partNumber, ct).ConfigureAwait(false);
             }
 
-            // Only one caller at a time may add cohorts, since _lastPart and _cohortMap are not
-            // thread-safe.
+            // Only one caller at a time may add cohorts, since _lastPart is not thread-safe.
             await _fetchSemaphore.WaitAsync(ct).ConfigureAwait(false);
             try
             {
@@ -238,7 +237,7 @@ namespace Autodesk.Storage.Client.Internals
         private readonly IStorageClient _client;
         
         private readonly ConcurrentDictionary<int, Guid> _partsToCohortMap = new ConcurrentDictionary<int, Guid>();
-        private readonly IDictionary<Guid, UriCohort> _cohortMap = new Dictionary<Guid, UriCohort>();
+        private readonly IDictionary<Guid, UriCohort> _cohortMap = new ConcurrentDictionary<Guid, UriCohort>();
         private readonly SemaphoreSlim _fetchSemaphore = new SemaphoreSlim(1);
 
         private int _lastPart;

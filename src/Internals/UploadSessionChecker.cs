@@ -50,10 +50,10 @@ namespace Autodesk.Storage.Client.Internals
                 return mioe.ErrorResponse.Parts.Where(x => x.Status == PartStatus.Ok)
                            .ToDictionary(x => x.Part, x => x.ETag);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!ct.IsCancellationRequested)
             {
-                // Any other failure, including a completion that doesn't throw, yields an empty
-                // map, so every part is uploaded again.
+                // Any other failure, except the caller's cancellation, yields an empty map, so
+                // every part is uploaded again; so does a completion that doesn't throw.
                 _logger.LogException("Failed to obtain session status; continuing as though full upload", ex);
             }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Autodesk.Storage.Client.Tests
 {
@@ -27,17 +29,20 @@ namespace Autodesk.Storage.Client.Tests
     }
 
     /// <summary>
-    /// A stream that can only be read forwards, a few bytes at a time at most.
+    /// A stream that can only be read forwards, a few bytes at a time at most. Once stallAt bytes
+    /// are read, an asynchronous read waits until its reader cancels it.
     /// </summary>
     public sealed class ForwardOnlyStream : Stream
     {
         private readonly Stream _inner;
         private readonly int _maximumRead;
+        private readonly long _stallAt;
 
-        public ForwardOnlyStream(byte[] data, int maximumRead = int.MaxValue)
+        public ForwardOnlyStream(byte[] data, int maximumRead = int.MaxValue, long stallAt = long.MaxValue)
         {
             _inner = new MemoryStream(data);
             _maximumRead = maximumRead;
+            _stallAt = stallAt;
         }
 
         public override bool CanRead => true;
@@ -55,6 +60,16 @@ namespace Autodesk.Storage.Client.Tests
         }
 
         public override int Read(byte[] buffer, int offset, int count) => _inner.Read(buffer, offset, Math.Min(count, _maximumRead));
+
+        public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
+        {
+            if (_inner.Position >= _stallAt)
+            {
+                await Task.Delay(Timeout.Infinite, cancellationToken);
+            }
+
+            return Read(buffer, offset, count);
+        }
 
         public override void Flush()
         {

@@ -68,6 +68,13 @@ namespace Autodesk.Storage.Client.Tests
 
             Assert.Throws<NotSupportedException>(() => window.Position = 21);
             Assert.Throws<ArgumentException>(() => window.Seek(-1, SeekOrigin.Begin));
+
+            window.Position = 20;
+            var calledBack = false;
+            var atEnd = window.BeginRead(read, 0, 10, _ => calledBack = true, null);
+            Assert.True(calledBack);
+            Assert.True(atEnd.AsyncWaitHandle.WaitOne(0));
+            Assert.Equal(0, window.EndRead(atEnd));
         }
 
         [Fact]

@@ -150,6 +150,21 @@ namespace Autodesk.Storage.Client.Tests
         }
 
         [Fact]
+        public async Task NonSeekableUploader_InParallel_APartThatFailsWhileTheStreamIsStillRead_IsTheErrorReported()
+        {
+            var uploader = _provider.GetRequiredService<INonSeekableStorageUploader>();
+
+            var failed = await Assert.ThrowsAsync<ResumableUploadException>(() => uploader.UploadAsync(new UploadNonSeekableRequest
+            {
+                ContentStream = new ForwardOnlyStream(TestData.Random(11 * MiB), stallAt: 5 * MiB),
+                Parallel = true,
+                ObjectCreationData = new CommonUploadRequest { ObjectCreationData = new CommonUploadComponents { BucketKey = StorageServerFixture.NewKey("missing"), ObjectKey = "streamed" } }
+            }));
+
+            Assert.IsAssignableFrom<StorageException>(failed.InnerException);
+        }
+
+        [Fact]
         public async Task NonSeekableUploader_EmptyStream_IsRefused()
         {
             var uploader = _provider.GetRequiredService<INonSeekableStorageUploader>();
