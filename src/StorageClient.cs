@@ -46,8 +46,7 @@ namespace Autodesk.Storage.Client
         /// </summary>
         public StorageClient(ILogger<StorageClient> logger, IFluentRestClient client)
         {
-            // Both dependencies are required. Dispose later casts the client to IDisposable, so
-            // the client given here must implement it.
+            // Both dependencies are required; Dispose later disposes the client.
             Check.IsNotNull(logger, nameof(logger));
             Check.IsNotNull(client, nameof(client));
             _logger = logger;
@@ -59,7 +58,7 @@ namespace Autodesk.Storage.Client
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)_client).Dispose();
+            _client.Dispose();
         }
 
         /// <summary>
