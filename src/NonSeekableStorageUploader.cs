@@ -94,7 +94,6 @@ namespace Autodesk.Storage.Client
 		private async Task<CompleteUploadResponse> UploadStream(UploadNonSeekableRequest request, IProgress<UploadProgress>? progress, IOpenTracingScope tracingScope, CancellationToken ct)
 		{
 			CommonUploadRequest creationData = request.ObjectCreationData;
-			CommonUploadComponents components = creationData.ObjectCreationData;
 
 			Stopwatch stopwatch = Stopwatch.StartNew();
 
